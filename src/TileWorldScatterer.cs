@@ -278,6 +278,9 @@ namespace TileWorld {
                         if ( creator.worldMap[0].map[x + (int)_widthT * _xOffset,y + (int)_heightT * _yOffset] == creator.invert) {
                         _cc++;
                         }
+                    } else {
+                        // off the map: never a spot
+                        _worldMap[x,y] = !_invert;
                     }
                 } 
             }
