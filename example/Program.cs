@@ -132,7 +132,10 @@ public static class Program {
             _placed.Add(_scatterer.containerStartEnd.transform.GetChild(i));
         }
         foreach (Transform _t in _placed) {
-            _cells[(int)Mathf.Floor(_t.position.x), (int)Mathf.Floor(_t.position.z)] = _t.gameObject.name[0];
+            // (-1, -1, -1): no spot was found
+            if (_t.position != new Vector3(-1, -1, -1)) {
+                _cells[(int)Mathf.Floor(_t.position.x), (int)Mathf.Floor(_t.position.z)] = _t.gameObject.name[0];
+            }
         }
         for (int y = _creator.height - 1; y >= 0; y--) {
             string _row = "";
