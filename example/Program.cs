@@ -122,19 +122,15 @@ public static class Program {
                 _cells[x, y] = _creator.worldMap[0].map[x, y] == _creator.invert ? '.' : '#';
             }
         }
-        System.Collections.Generic.List<Transform> _placed = new System.Collections.Generic.List<Transform>();
-        foreach (GameObject _cluster in _scatterer.clusters) {
-            for (int i = 0; i < _cluster.transform.childCount; i++) {
-                _placed.Add(_cluster.transform.GetChild(i));
-            }
-        }
-        for (int i = 0; i < _scatterer.containerStartEnd.transform.childCount; i++) {
-            _placed.Add(_scatterer.containerStartEnd.transform.GetChild(i));
-        }
-        foreach (Transform _t in _placed) {
-            // (-1, -1, -1): no spot was found
-            if (_t.position != new Vector3(-1, -1, -1)) {
-                _cells[(int)Mathf.Floor(_t.position.x), (int)Mathf.Floor(_t.position.z)] = _t.gameObject.name[0];
+        System.Collections.Generic.List<GameObject> _containers = new System.Collections.Generic.List<GameObject>(_scatterer.clusters);
+        _containers.Add(_scatterer.containerStartEnd);
+        foreach (GameObject _container in _containers) {
+            for (int i = 0; i < _container.transform.childCount; i++) {
+                Transform _t = _container.transform.GetChild(i);
+                // (-1, -1, -1): no spot was found
+                if (_t.position != new Vector3(-1, -1, -1)) {
+                    _cells[(int)Mathf.Floor(_t.position.x), (int)Mathf.Floor(_t.position.z)] = _t.gameObject.name[0];
+                }
             }
         }
         for (int y = _creator.height - 1; y >= 0; y--) {
