@@ -1,5 +1,5 @@
 // example start: does the engine's and the editor's part on the stand-in in stubs/UnityEngine
-// (makes the GameObject, adds the components, calls what the editor or a game would call) and prints each job's result
+// (makes the GameObject, adds the components, calls what the editor or a game would call) and prints what each call did
 using UnityEngine;
 using TileWorld;
 
@@ -19,24 +19,24 @@ public static class Program {
         AddSlot(_scatterer, Placeholder("o"), 0.3F, 0, 0);
         AddSlot(_scatterer, Placeholder("t"), 0.5F, 1, 3);
 
-        // J1 place start and end
+        // place start and end
         _scatterer.PlaceStartEndObjectsEditor();
         PrintChildren("start/end (top left, bottom right):", _scatterer.containerStartEnd);
         _scatterer.PlaceStartEndObjects(TileWorldObjectScatterer.spawnPosition.middleLeft, TileWorldObjectScatterer.spawnPosition.topCenter);
         PrintChildren("start/end (middle left, top center):", _scatterer.containerStartEnd);
-        // J2 scatter objects
+        // scatter objects
         _scatterer.PlaceRandomObjectsEditor(false, false);
         PrintMap(_scatterer);
         for (int i = 0; i < _scatterer.clusters.Count; i++) {
             System.Console.WriteLine(_scatterer.clusters[i].name + ": " + _scatterer.clusters[i].transform.childCount + " objects");
         }
-        // J4 merge clusters
+        // merge clusters
         _scatterer.Merge();
         PrintMerged("merged:", _scatterer);
-        // J3 scatter at runtime, merged with colliders
+        // scatter at runtime, merged with colliders
         _scatterer.PlaceRandomObjects(true, true);
         PrintMerged("at runtime, progress " + _scatterer.progress + ":", _scatterer);
-        // J6 undo stack
+        // undo stack
         TileWorldUndoStack<int> _undo = new TileWorldUndoStack<int>();
         for (int i = 1; i <= 12; i++) {
             _undo.Push(i);

@@ -2,7 +2,7 @@ using UnityEngine;
 using TileWorld;
 using Xunit;
 
-// each job through the scatterer as the example start joins it: a GameObject with the creator and the scatterer
+// each part of the scatterer, used as the example start joins it: a GameObject with the creator and the scatterer
 public class TileWorldScattererTests {
 
     // top row first: three rows of blocks over three of open ground with one block at (3, 1)
