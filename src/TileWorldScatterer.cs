@@ -525,21 +525,21 @@ namespace TileWorld {
             if (spawnChilds[_index]) {
                 for (int i = 0;i < childCount[_index]; i++) {
                     // get rnd parameters
-                    float _rndScaleX = Random.Range(0, rndRotationChilds[_index].x);
-                    float _rndScaleY = Random.Range(0, rndRotationChilds[_index].y);
-                    float _rndScaleZ = Random.Range(0, rndRotationChilds[_index].z);
-                    float _rndRotationX = Random.Range(rndScalingChildsMin[_index].x, rndScalingChildsMax[_index].x);
-                    float _rndRotationY = Random.Range(rndScalingChildsMin[_index].y, rndScalingChildsMax[_index].y);
-                    float _rndRotationZ = Random.Range(rndScalingChildsMin[_index].z, rndScalingChildsMax[_index].z);
-                    Quaternion _rnd = Quaternion.Euler(new Vector3(_rndScaleX, _rndScaleY, _rndScaleZ));
+                    float _rndRotationX = Random.Range(0, rndRotationChilds[_index].x);
+                    float _rndRotationY = Random.Range(0, rndRotationChilds[_index].y);
+                    float _rndRotationZ = Random.Range(0, rndRotationChilds[_index].z);
+                    float _rndScaleX = Random.Range(rndScalingChildsMin[_index].x, rndScalingChildsMax[_index].x);
+                    float _rndScaleY = Random.Range(rndScalingChildsMin[_index].y, rndScalingChildsMax[_index].y);
+                    float _rndScaleZ = Random.Range(rndScalingChildsMin[_index].z, rndScalingChildsMax[_index].z);
+                    Quaternion _rnd = Quaternion.Euler(new Vector3(_rndRotationX, _rndRotationY, _rndRotationZ));
                     
                     // instantiate childs
                     GameObject _object = Instantiate(objects[_index].gameObject, Random.insideUnitSphere * spawnRadius[_index] + _pos, _rnd) as GameObject;
                     _object.transform.position = new Vector3(this.transform.position.x + _object.transform.position.x, this.transform.position.y + offsets[_index].y, this.transform.position.z + _object.transform.position.z);
                     if (uniformScalingChilds[_index]) {
-                        _object.transform.localScale = new Vector3(_object.transform.localScale.x * _rndRotationX, _object.transform.localScale.y * _rndRotationX, _object.transform.localScale.z * _rndRotationX);
+                        _object.transform.localScale = new Vector3(_object.transform.localScale.x * _rndScaleX, _object.transform.localScale.y * _rndScaleX, _object.transform.localScale.z * _rndScaleX);
                     } else {
-                        _object.transform.localScale = new Vector3(_object.transform.localScale.x * _rndRotationX, _object.transform.localScale.y * _rndRotationY, _object.transform.localScale.z * _rndRotationZ);
+                        _object.transform.localScale = new Vector3(_object.transform.localScale.x * _rndScaleX, _object.transform.localScale.y * _rndScaleY, _object.transform.localScale.z * _rndScaleZ);
                     }
 
                     // test if position is not in map
@@ -553,10 +553,10 @@ namespace TileWorld {
                         } else {
                             invert = _invert;
                         }
-                        int _neirbour = TileWorldNeighbourCounter.CountCrossNeighbours(creator.worldMap[0].map, (int)_xChild, (int)_zChild, 1, false, invert);
-                        if (creator.worldMap[0].map[(int)_xChild, (int)_zChild] != invert && _neirbour > 2) {
-                            int _neirbours = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, (int)_xChild, (int)_zChild, 1, false, invert);
-                            if (_neirbours > 3) {
+                        int _crossNeighbours = TileWorldNeighbourCounter.CountCrossNeighbours(creator.worldMap[0].map, (int)_xChild, (int)_zChild, 1, false, invert);
+                        if (creator.worldMap[0].map[(int)_xChild, (int)_zChild] != invert && _crossNeighbours > 2) {
+                            int _diagonalNeighbours = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, (int)_xChild, (int)_zChild, 1, false, invert);
+                            if (_diagonalNeighbours > 3) {
                                 _object.transform.parent = _container.transform;
                             } else {
                                 DestroyImmediate(_object.gameObject);
