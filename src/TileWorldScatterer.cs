@@ -225,7 +225,7 @@ namespace TileWorld {
             creator = GetComponent<TileWorldCreator>();
             _widthT = Mathf.Ceil(creator.width/3F);
             _heightT = Mathf.Ceil(creator.height/3F);
-            int _cc = 0;
+            int _openCells = 0;
             _xOffset = 0;
             int _yOffset = 0;
             switch (_selectedPosition) {
@@ -276,7 +276,7 @@ namespace TileWorld {
                     if (x + (int)_widthT * _xOffset < creator.width && y + (int)_heightT * _yOffset < creator.height) {
                      _worldMap[x,y] = creator.worldMap[0].map[x + (int)_widthT * _xOffset,y + (int)_heightT * _yOffset];
                         if ( creator.worldMap[0].map[x + (int)_widthT * _xOffset,y + (int)_heightT * _yOffset] == creator.invert) {
-                        _cc++;
+                        _openCells++;
                         }
                     } else {
                         // off the map: never a spot
@@ -287,7 +287,7 @@ namespace TileWorld {
             Vector3 _trueVector = new Vector3(-1,-1,-1);
             System.Collections.Generic.List<Vector3> _trueSpawnPositions = new System.Collections.Generic.List<Vector3>();
             int _trueCount = 0;
-            if (_cc >= 4) {
+            if (_openCells >= 4) {
                 for (int y = 0; y < _heightT; y++) {
                     for (int x = 0; x < _widthT; x++) {
                         _trueCount = TileWorldNeighbourCounter.CountDiagonalNeighbours(_worldMap, x, y, 1, false, !_invert);
@@ -312,7 +312,7 @@ namespace TileWorld {
 
         public IEnumerator PlaceRandomObjectsIE(bool _merge, bool _addCollider) 
         {
-            int _ccn = 0;
+            int _diagonalNeighbours = 0;
             bool _invert = false;
             // destroy container and clusters
             if (worlContainerObjects != null) DestroyImmediate(worlContainerObjects);
@@ -357,29 +357,29 @@ namespace TileWorld {
                             // rnd
                             float _rnd = Random.Range(0F, 1F);
                             // get pos count
-                            _ccn = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, x, y, 1, false, creator.invert);
+                            _diagonalNeighbours = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, x, y, 1, false, creator.invert);
                             if (_invert && y < creator.height && y >= 0 && x < creator.width && x >= 0) {
                                 // test for layer > 1
                                 if (creator.layerCount > 1) {
                                     if (creator.mapIndex + 1 < creator.layerCount) {
-                                        if (_ccn == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && creator.worldMap[creator.mapIndex + 1].map[x, y] != creator.invert && 
+                                        if (_diagonalNeighbours == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && creator.worldMap[creator.mapIndex + 1].map[x, y] != creator.invert && 
                                         weights[i] > _rnd && objects[i] != null) {
                                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                                         }
                                     } else {
-                                        if (_ccn == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
+                                        if (_diagonalNeighbours == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
                                             weights[i] > _rnd && objects[i] != null) {
                                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                                         }
                                     }
                                 } else {
                                     // test when switching between layers
-                                    if (_ccn == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
+                                    if (_diagonalNeighbours == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
                                         weights[i] > _rnd && objects[i] != null) {
                                             InstantiateObjects(x, y, i, clusters[_i], _invert);
                                     }
                                 }  
-                            } else if (y < creator.height && y >= 0 && x < creator.width && x >= 0 && _ccn >= 4 && creator.worldMap[0].map[x, y] == !creator.invert
+                            } else if (y < creator.height && y >= 0 && x < creator.width && x >= 0 && _diagonalNeighbours >= 4 && creator.worldMap[0].map[x, y] == !creator.invert
                              && weights[i] > _rnd && objects[i] != null) {
                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                             }
@@ -413,7 +413,7 @@ namespace TileWorld {
             if (creator.worldMap.Count < 1) {
                 return;
             }
-            int _ccn = 0;
+            int _diagonalNeighbours = 0;
             bool _invert = false;
             // destroy container and clusters
             if (worlContainerObjects != null) DestroyImmediate(worlContainerObjects);
@@ -456,29 +456,29 @@ namespace TileWorld {
                             // rnd
                             float _rnd = Random.Range(0F, 1F);
                             // get pos count
-                            _ccn = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, x, y, 1, false, creator.invert);
+                            _diagonalNeighbours = TileWorldNeighbourCounter.CountDiagonalNeighbours(creator.worldMap[0].map, x, y, 1, false, creator.invert);
                             if (_invert && y < creator.height && y >= 0 && x < creator.width && x >= 0) {
                                 // test for layer > 1
                                 if (creator.layerCount > 1) {
                                     if (creator.mapIndex + 1 < creator.layerCount) {
-                                        if (_ccn == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && creator.worldMap[creator.mapIndex + 1].map[x, y] != creator.invert && 
+                                        if (_diagonalNeighbours == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && creator.worldMap[creator.mapIndex + 1].map[x, y] != creator.invert && 
                                         weights[i] > _rnd && objects[i] != null) {
                                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                                         }
                                     } else {
-                                        if (_ccn == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
+                                        if (_diagonalNeighbours == 0 && creator.worldMap[creator.mapIndex].map[x, y] == creator.invert && 
                                             weights[i] > _rnd && objects[i] != null) {
                                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                                         }
                                     }
                                 } else {
                                     // test when switching between layers
-                                    if (_ccn == 0 && creator.worldMap[0].map[x, y] == creator.invert && 
+                                    if (_diagonalNeighbours == 0 && creator.worldMap[0].map[x, y] == creator.invert && 
                                         weights[i] > _rnd && objects[i] != null) {
                                             InstantiateObjects(x, y, i, clusters[_i], _invert);
                                     }
                                 }  
-                            } else if (y < creator.height && y >= 0 && x < creator.width && x >= 0 && _ccn >= 4 && creator.worldMap[0].map[x, y] == !creator.invert
+                            } else if (y < creator.height && y >= 0 && x < creator.width && x >= 0 && _diagonalNeighbours >= 4 && creator.worldMap[0].map[x, y] == !creator.invert
                              && weights[i] > _rnd && objects[i] != null) {
                                 InstantiateObjects(x, y, i, clusters[_i], _invert);
                             }
