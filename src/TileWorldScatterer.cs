@@ -74,7 +74,7 @@ namespace TileWorld {
             containerStartEnd.name = "TWC_StartEnd";
             // place start and end position
             if (startPositionGo != null) {
-                GameObject _goStart = Instantiate(startPositionGo, GetSpawnPosition(startPositionSelected, startPositionOffset), Quaternion.identity) as GameObject;
+                GameObject _goStart = Instantiate(startPositionGo, GetSpawnPosition(startPositionSelected, startPositionOffset), Quaternion.identity);
                 if (_goStart.transform.position == new Vector3(-1, -1, -1)) {
                     int _yOffsetTmp = 0;
                     Vector3 _secPosition = new Vector3(-1, -1, -1);
@@ -143,7 +143,7 @@ namespace TileWorld {
                 _goStart.gameObject.transform.parent = containerStartEnd.transform;
             }
             if (endPositionGo != null) {
-                GameObject _goEnd = Instantiate(endPositionGo, GetSpawnPosition(endPositionSelected, endPositionOffset), Quaternion.identity) as GameObject;
+                GameObject _goEnd = Instantiate(endPositionGo, GetSpawnPosition(endPositionSelected, endPositionOffset), Quaternion.identity);
                 if (_goEnd.transform.position == new Vector3(-1, -1, -1)) {
                     int _yOffsetTmp = 0;
                     Vector3 _secPosition = new Vector3(-1, -1, -1);
@@ -343,10 +343,10 @@ namespace TileWorld {
                 int _yStep = 0;
                 int _c = 0;
                 GameObject _container = null;
-                float _progressStep = 100F / (Mathf.Ceil((float)creator.width / _clusterSize)*Mathf.Ceil((float)creator.height / _clusterSize))/objects.Count;
-                for (int _i = 0; _i < Mathf.Ceil((float)creator.width / _clusterSize) * Mathf.Ceil((float)creator.height / _clusterSize); _i++) {
+                float _progressStep = 100F / (Mathf.Ceil(creator.width / _clusterSize)*Mathf.Ceil(creator.height / _clusterSize))/objects.Count;
+                for (int _i = 0; _i < Mathf.Ceil(creator.width / _clusterSize) * Mathf.Ceil(creator.height / _clusterSize); _i++) {
                     // create clusters
-                    if (clusters.Count != Mathf.Ceil((float)creator.width / _clusterSize) * Mathf.Ceil((float)creator.height / _clusterSize)) 
+                    if (clusters.Count != Mathf.Ceil(creator.width / _clusterSize) * Mathf.Ceil(creator.height / _clusterSize)) 
                     {
                         _container = new GameObject();
                         _container.name = "cluster_" + _i;
@@ -385,7 +385,7 @@ namespace TileWorld {
                             }
                         }  
                     }
-                    if (_c >= Mathf.Ceil((float)creator.width / _clusterSize)-1) {
+                    if (_c >= Mathf.Ceil(creator.width / _clusterSize)-1) {
                             _yStep++;
                             _xStep = 0;
                             _c = 0;
@@ -443,9 +443,9 @@ namespace TileWorld {
                 int _yStep = 0;
                 int _c = 0;
                 GameObject _container = null;
-                for (int _i = 0; _i < Mathf.Ceil((float)creator.width / _clusterSize) * Mathf.Ceil((float)creator.height / _clusterSize); _i++) {
+                for (int _i = 0; _i < Mathf.Ceil(creator.width / _clusterSize) * Mathf.Ceil(creator.height / _clusterSize); _i++) {
                     // create clusters
-                    if (clusters.Count != Mathf.Ceil((float)creator.width / _clusterSize) * Mathf.Ceil((float)creator.height / _clusterSize)) 
+                    if (clusters.Count != Mathf.Ceil(creator.width / _clusterSize) * Mathf.Ceil(creator.height / _clusterSize)) 
                     {
                         _container = new GameObject();
                         _container.name = "cluster_" + _i;
@@ -484,7 +484,7 @@ namespace TileWorld {
                             }
                         }  
                     }
-                    if (_c >= Mathf.Ceil((float)creator.width / _clusterSize)-1) {
+                    if (_c >= Mathf.Ceil(creator.width / _clusterSize)-1) {
                             _yStep++;
                             _xStep = 0;
                             _c = 0;
@@ -510,7 +510,7 @@ namespace TileWorld {
             Vector3 _offset = new Vector3(x + offsets[i].x, offsets[i].y, y + offsets[i].z);
             
             // instantiate object
-            GameObject _object = Instantiate(objects[i].gameObject, _offset, _rnd) as GameObject;
+            GameObject _object = Instantiate(objects[i].gameObject, _offset, _rnd);
             _object.transform.parent = _container.transform;
             if (uniformScaling[i]) {
                 _object.transform.localScale = new Vector3(_rndScaleX, _rndScaleX, _rndScaleX);
@@ -534,7 +534,7 @@ namespace TileWorld {
                     Quaternion _rnd = Quaternion.Euler(new Vector3(_rndRotationX, _rndRotationY, _rndRotationZ));
                     
                     // instantiate childs
-                    GameObject _object = Instantiate(objects[_index].gameObject, Random.insideUnitSphere * spawnRadius[_index] + _pos, _rnd) as GameObject;
+                    GameObject _object = Instantiate(objects[_index].gameObject, Random.insideUnitSphere * spawnRadius[_index] + _pos, _rnd);
                     _object.transform.position = new Vector3(this.transform.position.x + _object.transform.position.x, this.transform.position.y + offsets[_index].y, this.transform.position.z + _object.transform.position.z);
                     if (uniformScalingChilds[_index]) {
                         _object.transform.localScale = new Vector3(_object.transform.localScale.x * _rndScaleX, _object.transform.localScale.y * _rndScaleX, _object.transform.localScale.z * _rndScaleX);
