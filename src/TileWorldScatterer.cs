@@ -335,10 +335,8 @@ namespace TileWorld {
                 }
                 // calculate cluster size
                 float _clusterSize = creator.clusterSize;
-                float _xSizeF = Mathf.Floor(creator.width / (creator.width / _clusterSize));
-                float _ySizeF = Mathf.Floor(creator.height / (creator.height / _clusterSize));
-                int _xSize = (int)_xSizeF;
-                int _ySize = (int)_ySizeF;
+                int _xSize = (int)Mathf.Floor(creator.width / (creator.width / _clusterSize));
+                int _ySize = (int)Mathf.Floor(creator.height / (creator.height / _clusterSize));
                 int _xStep = 0;
                 int _yStep = 0;
                 int _c = 0;
@@ -435,10 +433,8 @@ namespace TileWorld {
                 }
                 // calculate cluster size
                 float _clusterSize = creator.clusterSize;
-                float _xSizeF = Mathf.Floor(creator.width / (creator.width / _clusterSize));
-                float _ySizeF = Mathf.Floor(creator.height / (creator.height / _clusterSize));
-                int _xSize = (int)_xSizeF;
-                int _ySize = (int)_ySizeF;
+                int _xSize = (int)Mathf.Floor(creator.width / (creator.width / _clusterSize));
+                int _ySize = (int)Mathf.Floor(creator.height / (creator.height / _clusterSize));
                 int _xStep = 0;
                 int _yStep = 0;
                 int _c = 0;
